@@ -205,7 +205,7 @@ namespace OldTumorDamage
                                 // Reached only when the hit exceeds the growth's full health. A
                                 // hit above remaining health but within full health keeps its
                                 // value.
-                                data.damage.Set(limb.m_healthMax, __instance.HealthMax);
+                                data.damage.Set(limb.m_healthMax / NormalizingFactor, __instance.HealthMax);
 
                             }
 

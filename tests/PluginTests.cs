@@ -106,10 +106,12 @@ public class PluginTests : IDisposable
         Assert.Equal(20, Shoot(enemy, 0, 80), 2);
         Assert.Equal(-20, Shoot(enemy, 1, 40, new GameObject().AddComponent<EnemyAgent>()), 2);
 
-        // Resistance halves the hit: 36 does 18, within the growth's full health, so it is kept.
+        // Resistance halves the hit: 36 does 18, within the growth's full health, so it is kept;
+        // 80 does 40, above it, so it is cut to raw damage that does the full health once resisted.
         enemy = Spawn();
         enemy.Owner.ProjectileResistanceMultiplier = 0.5f;
         Assert.Equal(2, Shoot(enemy, 2, 36), 2);
+        Assert.Equal(0, Shoot(enemy, 1, 80), 2);
 
         // In the new model the cap is raw damage that, once resisted, just finishes the growth.
         new Harmony("OldTumorDamage").UnpatchAll("OldTumorDamage");
