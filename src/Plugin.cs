@@ -30,11 +30,11 @@ namespace OldTumorDamage
             // get config
             var Config = new ConfigFile(Path.Combine(BepInEx.Paths.ConfigPath, "OldTumorDamage.cfg"), true);
             // config values and descriptions
-            var SkipInvincibility = Config.Bind<bool>("General", "Use_Old_Damage_Model", false,
+            var UseOldDamageModel = Config.Bind<bool>("General", "Use_Old_Damage_Model", false,
                 "Use the pre-R8 damage model? (damaged tumor can be inflicted up to MaxHealth worth of damage");
 
             // load config values
-            _oldDamage = SkipInvincibility.Value;
+            _oldDamage = UseOldDamageModel.Value;
 
             // harmony
             var harmony = new Harmony("OldTumorDamage");
@@ -47,7 +47,7 @@ namespace OldTumorDamage
             var P2 = typeof(OldTumorDamage_Patch2).GetMethod(nameof(OldTumorDamage_Patch2.Prefix));
             
             // print config to console
-            UnityEngine.Debug.Log($"OldTumorDamage configuration old tumor damage: {SkipInvincibility.Value}");
+            UnityEngine.Debug.Log($"OldTumorDamage configuration old tumor damage: {UseOldDamageModel.Value}");
 
             // check whether Endskill.EndskApi is loaded by the IL2CPP chainloader
             bool EndskApiInstalled = IL2CPPChainloader.Instance.Plugins.TryGetValue("Endskill.EndskApi", out var IL2CPPChainloader_tile);
@@ -63,7 +63,7 @@ namespace OldTumorDamage
 
      
             // don't do the patch if we are using Old damage model
-            if (SkipInvincibility.Value == false)
+            if (UseOldDamageModel.Value == false)
             {
                 // Per-limb clamping is the new rule. With the old model it stays off, so only the
                 // prefix cap at full health limits a hit.
@@ -72,12 +72,12 @@ namespace OldTumorDamage
             }
 
             // report whether the SpawnEnemy patch was applied
-            if (SkipInvincibility.Value == false)
+            if (UseOldDamageModel.Value == false)
             {
                 Debug.Log("OldTumorDamage: patched SpawnEnemy, tumor damage clamping applied");
             }
 
-            if (SkipInvincibility.Value == true)
+            if (UseOldDamageModel.Value == true)
             {
                 Debug.Log("OldTumorDamage: we are not patching SpawnEnemy tumor damage clamping due to old damage model");
             }
@@ -86,7 +86,7 @@ namespace OldTumorDamage
             bool isPresent = IL2CPPChainloader.Instance.Plugins.TryGetValue("Endskill.EndskApi", out var identifier);
             // Here ReceiveBulletDamage was skipped because of Endskill.EndskApi, and SpawnEnemy
             // was skipped because of the old model, so nothing is patched.
-            if (isPresent == true && SkipInvincibility.Value == true)
+            if (isPresent == true && UseOldDamageModel.Value == true)
             {
                 Debug.Log($"THIS MOD IS DISABLED DUE TO OLD DAMAGE MODEL AND GTFUCKINGXP PRESENT");
 
