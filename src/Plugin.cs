@@ -41,10 +41,10 @@ namespace OldTumorDamage
             // Only the harmony.Patch calls below hook methods, so these lookups by name decide
             // what gets patched. The HarmonyPatch attributes on the nested classes are not used by
             // those calls.
-            var T1 = typeof(EnemyAllocator).GetMethod("SpawnEnemy");
-            var T2 = typeof(Dam_EnemyDamageBase).GetMethod("ReceiveBulletDamage");
-            var P1 = typeof(OldTumorDamage_Patch1).GetMethod(nameof(OldTumorDamage_Patch1.Postfix));
-            var P2 = typeof(OldTumorDamage_Patch2).GetMethod(nameof(OldTumorDamage_Patch2.Prefix));
+            var SpawnEnemyMethod = typeof(EnemyAllocator).GetMethod("SpawnEnemy");
+            var ReceiveBulletDamageMethod = typeof(Dam_EnemyDamageBase).GetMethod("ReceiveBulletDamage");
+            var SpawnEnemyPostfix = typeof(SpawnEnemyPatch).GetMethod(nameof(SpawnEnemyPatch.Postfix));
+            var ReceiveBulletDamagePrefix = typeof(ReceiveBulletDamagePatch).GetMethod(nameof(ReceiveBulletDamagePatch.Prefix));
             
             // print config to console
             UnityEngine.Debug.Log($"OldTumorDamage configuration old tumor damage: {UseOldDamageModel.Value}");
@@ -57,7 +57,7 @@ namespace OldTumorDamage
             {
                 // The prefix is hooked only when Endskill.EndskApi is not loaded. With that plugin
                 // present, neither damage rule is applied.
-                harmony.Patch(T2, prefix: new HarmonyMethod(P2));
+                harmony.Patch(ReceiveBulletDamageMethod, prefix: new HarmonyMethod(ReceiveBulletDamagePrefix));
                 Debug.Log("we have patched receivebulletdamage, Endskill.EndskApi is absent");
             }
 
@@ -67,7 +67,7 @@ namespace OldTumorDamage
             {
                 // Per-limb clamping is the new rule. With the old model it stays off, so only the
                 // prefix cap at full health limits a hit.
-                harmony.Patch(T1, postfix: new HarmonyMethod(P1));
+                harmony.Patch(SpawnEnemyMethod, postfix: new HarmonyMethod(SpawnEnemyPostfix));
 
             }
 
@@ -96,7 +96,7 @@ namespace OldTumorDamage
 
 
         [HarmonyPatch(typeof(EnemyAllocator), nameof(EnemyAllocator.SpawnEnemy))]
-        internal class OldTumorDamage_Patch1
+        internal class SpawnEnemyPatch
         {
             /// <summary>
             /// Runs after the game spawns an enemy, so m_spawnedEnemyAgent refers to the enemy just
@@ -134,7 +134,7 @@ namespace OldTumorDamage
 
         // patch into ReceiveBulletDamage
         [HarmonyPatch(typeof(Dam_EnemyDamageBase), nameof(Dam_EnemyDamageBase.ReceiveBulletDamage))]
-        internal class OldTumorDamage_Patch2
+        internal class ReceiveBulletDamagePatch
         {
             /// <summary>
             /// Always returns true, so the game's own ReceiveBulletDamage still runs. It receives
