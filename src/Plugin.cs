@@ -50,7 +50,7 @@ namespace OldTumorDamage
             UnityEngine.Debug.Log($"OldTumorDamage configuration old tumor damage: {UseOldDamageModel.Value}");
 
             // check whether Endskill.EndskApi is loaded by the IL2CPP chainloader
-            bool EndskApiInstalled = IL2CPPChainloader.Instance.Plugins.TryGetValue("Endskill.EndskApi", out var IL2CPPChainloader_tile);
+            bool EndskApiInstalled = IL2CPPChainloader.Instance.Plugins.TryGetValue("Endskill.EndskApi", out _);
             
             // only patch ReceiveBulletDamage if Endskill.EndskApi is not present
             if (EndskApiInstalled == false)
@@ -83,10 +83,9 @@ namespace OldTumorDamage
             }
 
             // warn if the old damage model is used together with Endskill.EndskApi
-            bool isPresent = IL2CPPChainloader.Instance.Plugins.TryGetValue("Endskill.EndskApi", out var identifier);
             // Here ReceiveBulletDamage was skipped because of Endskill.EndskApi, and SpawnEnemy
             // was skipped because of the old model, so nothing is patched.
-            if (isPresent == true && UseOldDamageModel.Value == true)
+            if (EndskApiInstalled == true && UseOldDamageModel.Value == true)
             {
                 Debug.Log($"THIS MOD IS DISABLED DUE TO OLD DAMAGE MODEL AND GTFUCKINGXP PRESENT");
 
