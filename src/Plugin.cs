@@ -102,30 +102,22 @@ namespace OldTumorDamage
             /// created.
             /// </summary>
             [HarmonyPostfix]
-            public static void Postfix(EnemyAllocator __instance, uint persistantID, AIG_CourseNode courseNode, AgentMode mode, Vector3 position, Quaternion rotation, EnemyGroup group = (EnemyGroup)null, int placementIndex = -1)
+            public static void Postfix(EnemyAllocator __instance, uint persistantID, AIG_CourseNode courseNode, AgentMode mode, Vector3 position, Quaternion rotation, EnemyGroup group = null, int placementIndex = -1)
             {
 
 
 
                 // get all limbs
-                var newarray = __instance.m_spawnedEnemyAgent.gameObject.GetComponentsInChildren<Dam_EnemyDamageLimb_Custom>();
+                var limbs = __instance.m_spawnedEnemyAgent.gameObject.GetComponentsInChildren<Dam_EnemyDamageLimb_Custom>();
 
                 // check if not null
-                if (newarray != null)
+                if (limbs != null)
                 {
-                    // loop through all limbs, check if cast succeeds, and enable damage limb clamping
-                    foreach (var newitem in newarray)
+                    // loop through all limbs and enable damage limb clamping
+                    foreach (var limb in limbs)
                     {
-                        // The IL2CPP proxy is cast again so the clamp field is written through the
-                        // custom limb type.
-                        var item = newitem.TryCast<Dam_EnemyDamageLimb_Custom>();
-                        if (item != null)
-                        {
-                            
-                                // enable damage limb clamping
-                                item.m_clampDamageToLimbHealth = true;
-                            
-                        }
+                        // enable damage limb clamping
+                        limb.m_clampDamageToLimbHealth = true;
                     }
                 }
             }
