@@ -136,20 +136,20 @@ namespace OldTumorDamage
             {
 
                 // get source agent
-                Agents.Agent sourceAgent1 = null;
-                // sourceAgent1 stays null if the source cannot be resolved, and then the hit is
+                Agent sourceAgent = null;
+                // sourceAgent stays null if the source cannot be resolved, and then the hit is
                 // left unchanged.
-                data.source.TryGet(ref sourceAgent1);
+                data.source.TryGet(ref sourceAgent);
                 
                 // check if agent was player, and check if a limb above 0 was hit
-                if (sourceAgent1 != null && sourceAgent1.TryCast<PlayerAgent>() != null && data.limbID > 0)
+                if (sourceAgent != null && sourceAgent.TryCast<PlayerAgent>() != null && data.limbID > 0)
                 {
 
                     // get tumor limb
-                    Dam_EnemyDamageLimb temp = __instance.DamageLimbs[(int)data.limbID];
+                    Dam_EnemyDamageLimb hitLimb = __instance.DamageLimbs[data.limbID];
 
                     // check if the limb was successfully cast to custom class
-                    var limb = temp.TryCast<Dam_EnemyDamageLimb_Custom>();
+                    var limb = hitLimb.TryCast<Dam_EnemyDamageLimb_Custom>();
                     // Only custom limbs expose m_health and m_healthMax, so other limbs keep their
                     // damage as it came.
                     if (limb != null)
@@ -158,23 +158,23 @@ namespace OldTumorDamage
                         // get the damage dealt by player in raw form
                         float damage = data.damage.Get(__instance.HealthMax);
                         // offset by agent modifiers to tumor and normalize damage
-                        float num = AgentModifierManager.ApplyModifier((Agent)__instance.Owner, AgentModifier.ProjectileResistance, damage);
+                        float resistedDamage = AgentModifierManager.ApplyModifier(__instance.Owner, AgentModifier.ProjectileResistance, damage);
 
                         // Ratio of damage after modifiers to raw damage. For example, raw 10 that
                         // resists down to 8 gives 0.8. Dividing by it turns a target amount back
                         // into raw damage.
-                        float NormalizingFactor = num / damage;
+                        float NormalizingFactor = resistedDamage / damage;
 
                         // get tumor health
-                        float _health = limb.m_health;
+                        float health = limb.m_health;
 
 
                         // damage dealt is higher than tumor remaining health, and we aren't using old damage model
-                        if (num > _health && _oldDamage == false)
+                        if (resistedDamage > health && _oldDamage == false)
                         {
 
                             // set the damage so that tumors can never receive more than their remaining health in damage
-                            data.damage.Set(_health / NormalizingFactor + ((float)1.52590219E-05f * __instance.HealthMax), __instance.HealthMax);
+                            data.damage.Set(health / NormalizingFactor + (1.52590219E-05f * __instance.HealthMax), __instance.HealthMax);
 
                             // Remaining health 4 with factor 0.8 gives raw 4 / 0.8 = 5, plus a
                             // small fraction of HealthMax. After modifiers, this is just over the
@@ -186,11 +186,11 @@ namespace OldTumorDamage
 
                         
                         // damage dealt is higher than tumor remaining health, and we are using old damage model
-                        if (num > _health  && _oldDamage == true )
+                        if (resistedDamage > health  && _oldDamage == true )
                         {
                             
                             // cap damage at the tumor health maximum to simulate old damage model
-                            if (num > limb.m_healthMax)
+                            if (resistedDamage > limb.m_healthMax)
                             {
                                 
                                 // Reached only when the hit exceeds the growth's full health. A
@@ -201,7 +201,7 @@ namespace OldTumorDamage
                             }
 
                             // When the cap above did not apply, this logs the unchanged damage.
-                            Debug.Log($"applied {data.damage.Get(__instance.HealthMax)} instead of {num} to tumor due to old damage model");
+                            Debug.Log($"applied {data.damage.Get(__instance.HealthMax)} instead of {resistedDamage} to tumor due to old damage model");
 
 
                         }
